@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.Threading;
+using Xunit;
+
+namespace VALMEBEX.Tests
+{
+    public class UdpSocketTests
+    {
+        private static UdpSocket BindLoopback()
+        {
+            UdpSocket socket = new UdpSocket(false);
+            bool addressInUse;
+            socket.Bind("127.0.0.1", 0, out addressInUse);
+            Assert.False(addressInUse);
+            return socket;
+        }
+
+        /// <summary>
+        /// Starts one ReceiveAsync and waits for its OnComplete. Returns the callbacks in the order
+        /// they came, and the success arguments.
+        /// </summary>
+        private static List<object> Receive(UdpSocket socket, UdpReceiveArgs receiveArgs, SingleAction<UdpSocket> whilePending)
+        {
+            List<object> calls = new List<object>();
+            ManualResetEventSlim completed = new ManualResetEventSlim();
+            receiveArgs.OnSuccess = args => calls.Add(args);
+            receiveArgs.OnFailure = args => calls.Add(args);
+            receiveArgs.OnComplete = args => { calls.Add(args); completed.Set(); };
+
+            socket.ReceiveAsync(receiveArgs);
+            whilePending(socket);
+
+            Assert.True(completed.Wait(5000));
+            return calls;
+        }
+
+        [Fact]
+        public void SendAndSendAsyncReachReceiveAsync()
+        {
+            UdpSocket receiver = BindLoopback();
+            UdpSocket sender = BindLoopback();
+
+            UdpReceiveArgs receiveArgs = new UdpReceiveArgs("receive state");
+            receiveArgs.SetDynamicValue("key", "value");
+            List<object> calls = Receive(receiver, receiveArgs, socket => sender.Send(new byte[] { 1, 2, 3 }, "127.0.0.1", receiver.LocalPort));
+
+            Assert.Equal(2, calls.Count);
+            UdpReceiveSuccessArgs received = Assert.IsType<UdpReceiveSuccessArgs>(calls[0]);
+            Assert.Equal(new byte[] { 1, 2, 3 }, received.Buffer);
+            Assert.Equal("127.0.0.1", received.RemoteIPAddress);
+            Assert.Equal(sender.LocalPort, received.RemotePort);
+            Assert.Equal("receive state", received.State);
+            Assert.Same(receiveArgs.DynamicProperties, received.DynamicProperties);
+            Assert.Equal("receive state", Assert.IsType<UdpReceiveCompleteArgs>(calls[1]).State);
+
+            List<object> sendCalls = new List<object>();
+            ManualResetEventSlim sent = new ManualResetEventSlim();
+            UdpSendArgs sendArgs = new UdpSendArgs(new byte[] { 4, 5 }, "127.0.0.1", receiver.LocalPort, "send state")
+            {
+                OnSuccess = args => sendCalls.Add(args),
+                OnFailure = args => sendCalls.Add(args),
+                OnComplete = args => { sendCalls.Add(args); sent.Set(); }
+            };
+            calls = Receive(receiver, new UdpReceiveArgs(null), socket => sender.SendAsync(sendArgs));
+
+            Assert.True(sent.Wait(5000));
+            Assert.Equal("send state", Assert.IsType<UdpSendSuccessArgs>(sendCalls[0]).State);
+            Assert.IsType<UdpSendCompleteArgs>(sendCalls[1]);
+            Assert.Equal(new byte[] { 4, 5 }, Assert.IsType<UdpReceiveSuccessArgs>(calls[0]).Buffer);
+
+            sender.Close();
+            receiver.Close();
+        }
+
+        [Fact]
+        public void CloseWithReceivePendingReachesOnFailureThenOnComplete()
+        {
+            UdpSocket receiver = BindLoopback();
+
+            List<object> calls = Receive(receiver, new UdpReceiveArgs(null), socket => socket.Close());
+
+            Assert.Equal(2, calls.Count);
+            Assert.StartsWith("Could not receive.", Assert.IsType<UdpReceiveFailureArgs>(calls[0]).Exception.Message);
+            Assert.IsType<UdpReceiveCompleteArgs>(calls[1]);
+            Assert.True(receiver.IsClosed);
+        }
+    }
+}
