@@ -92,8 +92,8 @@ namespace VALMEBEX
             }
             catch (SocketException ex)
             {
-                // Wenn die sockeOption SocketOptionName.ReuseAddress false ist, wirft eine benutzte IP/Port-Kombination im Fehlerfall eine SocketException mit der ErrorCode 10048
-                if (ex.ErrorCode != 10048)
+                // Wenn die sockeOption SocketOptionName.ReuseAddress false ist, wirft eine benutzte IP/Port-Kombination im Fehlerfall eine SocketException mit dem SocketErrorCode AddressAlreadyInUse
+                if (ex.SocketErrorCode != SocketError.AddressAlreadyInUse)
                 {
                     throw ex;
                 }

@@ -73,6 +73,22 @@ namespace VALMEBEX.Tests
         }
 
         [Fact]
+        public void BindToATakenPortSetsAddressInUse()
+        {
+            UdpSocket first = BindLoopback();
+            UdpSocket second = new UdpSocket(false);
+            bool addressInUse;
+            second.Bind("127.0.0.1", first.LocalPort, out addressInUse);
+
+            Assert.True(addressInUse);
+            List<object> calls = Receive(first, new UdpReceiveArgs(null), socket => second.Send(new byte[] { 6 }, "127.0.0.1", first.LocalPort));
+            Assert.Equal(new byte[] { 6 }, Assert.IsType<UdpReceiveSuccessArgs>(calls[0]).Buffer);
+
+            second.Close();
+            first.Close();
+        }
+
+        [Fact]
         public void CloseWithReceivePendingReachesOnFailureThenOnComplete()
         {
             UdpSocket receiver = BindLoopback();
