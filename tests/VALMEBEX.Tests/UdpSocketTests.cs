@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Threading;
 using Xunit;
 
 namespace VALMEBEX.Tests
@@ -16,22 +15,20 @@ namespace VALMEBEX.Tests
         }
 
         /// <summary>
-        /// Starts one ReceiveAsync and waits for its OnComplete. Returns the callbacks in the order
-        /// they came, and the success arguments.
+        /// Starts one ReceiveAsync, runs whilePending, and returns the callbacks once OnComplete
+        /// has come.
         /// </summary>
         private static List<object> Receive(UdpSocket socket, UdpReceiveArgs receiveArgs, SingleAction<UdpSocket> whilePending)
         {
-            List<object> calls = new List<object>();
-            ManualResetEventSlim completed = new ManualResetEventSlim();
-            receiveArgs.OnSuccess = args => calls.Add(args);
-            receiveArgs.OnFailure = args => calls.Add(args);
-            receiveArgs.OnComplete = args => { calls.Add(args); completed.Set(); };
+            Callbacks callbacks = new Callbacks();
+            receiveArgs.OnSuccess = callbacks.Add;
+            receiveArgs.OnFailure = callbacks.Add;
+            receiveArgs.OnComplete = callbacks.Complete;
 
             socket.ReceiveAsync(receiveArgs);
             whilePending(socket);
 
-            Assert.True(completed.Wait(5000));
-            return calls;
+            return callbacks.Wait();
         }
 
         [Fact]
@@ -53,19 +50,17 @@ namespace VALMEBEX.Tests
             Assert.Same(receiveArgs.DynamicProperties, received.DynamicProperties);
             Assert.Equal("receive state", Assert.IsType<UdpReceiveCompleteArgs>(calls[1]).State);
 
-            List<object> sendCalls = new List<object>();
-            ManualResetEventSlim sent = new ManualResetEventSlim();
+            Callbacks sent = new Callbacks();
             UdpSendArgs sendArgs = new UdpSendArgs(new byte[] { 4, 5 }, "127.0.0.1", receiver.LocalPort, "send state")
             {
-                OnSuccess = args => sendCalls.Add(args),
-                OnFailure = args => sendCalls.Add(args),
-                OnComplete = args => { sendCalls.Add(args); sent.Set(); }
+                OnSuccess = sent.Add,
+                OnFailure = sent.Add,
+                OnComplete = sent.Complete
             };
             calls = Receive(receiver, new UdpReceiveArgs(null), socket => sender.SendAsync(sendArgs));
 
-            Assert.True(sent.Wait(5000));
-            Assert.Equal("send state", Assert.IsType<UdpSendSuccessArgs>(sendCalls[0]).State);
-            Assert.IsType<UdpSendCompleteArgs>(sendCalls[1]);
+            Assert.Equal("send state", Assert.IsType<UdpSendSuccessArgs>(sent.Wait()[0]).State);
+            Assert.IsType<UdpSendCompleteArgs>(sent.Calls[1]);
             Assert.Equal(new byte[] { 4, 5 }, Assert.IsType<UdpReceiveSuccessArgs>(calls[0]).Buffer);
 
             sender.Close();
