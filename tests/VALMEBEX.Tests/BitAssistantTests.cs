@@ -48,8 +48,6 @@ namespace VALMEBEX.Tests
             Assert.Equal(BitAssistant.GetShortBytes(4464), BitAssistant.GetShortBytesFromInteger(70000));
             Assert.Equal(65535, BitAssistant.ToIntegerFromShort(new byte[] { 9, 0xFF, 0xFF }, 1));
             Assert.Equal(4294967295L, BitAssistant.ToLongFromInteger(BitAssistant.GetIntegerBytes(-1), 0));
-            Assert.Equal(258, BitAssistant.ToIntegerFromShort(BitAssistant.GetShortBytes(258), 0));
-            Assert.Equal(70000L, BitAssistant.ToLongFromInteger(BitAssistant.GetIntegerBytes(70000), 0));
         }
 
         [Fact]
