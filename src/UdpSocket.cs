@@ -132,9 +132,6 @@ namespace VALMEBEX
             {
                 // EndSendTo rethrows any error of the send, which sends it down the failure path.
                 this.Socket.EndSendTo(result);
-
-                this.RaiseSendSuccess(sendArgs);
-                this.RaiseSendComplete(sendArgs);
             }
             catch (Exception ex)
             {
@@ -142,7 +139,13 @@ namespace VALMEBEX
                 // paths.
                 this.RaiseSendFailure(sendArgs, new Exception(String.Format("Could not send. {0}", ex.Message), ex));
                 this.RaiseSendComplete(sendArgs);
+                return;
             }
+
+            // Outside the try, so an exception from the caller's callbacks is not reported as a
+            // failed send.
+            this.RaiseSendSuccess(sendArgs);
+            this.RaiseSendComplete(sendArgs);
         }
 
         public void ReceiveAsync(UdpReceiveArgs receiveArgs)
@@ -157,26 +160,31 @@ namespace VALMEBEX
         private void ReceiveAsyncCallback(IAsyncResult result)
         {
             UdpReceiveArgs receiveArgs = (UdpReceiveArgs)result.AsyncState;
+            byte[] buffer;
+            IPEndPoint remoteIPEndPoint;
 
             try
             {
                 // EndReceiveFrom replaces this placeholder with the sender's end point.
                 EndPoint endPoint = Socket.AddressFamily == AddressFamily.InterNetwork ? (EndPoint)new IPEndPoint(IPAddress.Any, 0) : new IPEndPoint(IPAddress.IPv6Any, 0);
                 int bufferSize = this.Socket.EndReceiveFrom(result, ref endPoint);
-                byte[] buffer = new byte[bufferSize];
+                buffer = new byte[bufferSize];
                 // Copies only the received bytes, so the next receive into ReceiveBuffer cannot
                 // overwrite the caller's array. A 20-byte datagram gives a 20-byte Buffer.
                 Array.Copy(ReceiveBuffer, 0, buffer, 0, bufferSize);
 
-                IPEndPoint remoteIPEndPoint = (IPEndPoint)endPoint;
-                this.RaiseReceiveSuccess(receiveArgs, buffer, remoteIPEndPoint.Address.ToString(), remoteIPEndPoint.Port);
-                this.RaiseReceiveComplete(receiveArgs);
+                remoteIPEndPoint = (IPEndPoint)endPoint;
             }
             catch (Exception ex)
             {
                 this.RaiseReceiveFailure(receiveArgs, new Exception(String.Format("Could not receive. {0}", ex.Message), ex));
                 this.RaiseReceiveComplete(receiveArgs);
+                return;
             }
+
+            // Outside the try, as in SendAsyncCallback.
+            this.RaiseReceiveSuccess(receiveArgs, buffer, remoteIPEndPoint.Address.ToString(), remoteIPEndPoint.Port);
+            this.RaiseReceiveComplete(receiveArgs);
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Threading;
 using Xunit;
 
 namespace VALMEBEX.Tests
@@ -62,6 +64,40 @@ namespace VALMEBEX.Tests
             Assert.Equal("send state", Assert.IsType<UdpSendSuccessArgs>(sent.Wait()[0]).State);
             Assert.IsType<UdpSendCompleteArgs>(sent.Calls[1]);
             Assert.Equal(new byte[] { 4, 5 }, Assert.IsType<UdpReceiveSuccessArgs>(calls[0]).Buffer);
+
+            sender.Close();
+            receiver.Close();
+        }
+
+        [Fact]
+        public void ACallbackThatThrowsAfterSuccessRaisesNoOnFailure()
+        {
+            // The exception is thrown only on the test's thread, where a loopback send, and a
+            // receive of a queued datagram, raise their callbacks inline.
+            int testThread = Thread.CurrentThread.ManagedThreadId;
+            UdpSocket receiver = BindLoopback();
+            UdpSocket sender = BindLoopback();
+
+            Callbacks sent = new Callbacks();
+            UdpSendArgs sendArgs = new UdpSendArgs(new byte[] { 7 }, "127.0.0.1", receiver.LocalPort, null)
+            {
+                OnSuccess = args => { sent.Add(args); if (Thread.CurrentThread.ManagedThreadId == testThread) throw new InvalidOperationException("caller"); },
+                OnFailure = sent.Add,
+                OnComplete = sent.Complete
+            };
+            Assert.Equal("caller", Assert.Throws<InvalidOperationException>(() => sender.SendAsync(sendArgs)).Message);
+            Assert.IsType<UdpSendSuccessArgs>(Assert.Single(sent.Calls));
+
+            Callbacks received = new Callbacks();
+            UdpReceiveArgs receiveArgs = new UdpReceiveArgs(null)
+            {
+                OnSuccess = received.Add,
+                OnFailure = received.Add,
+                OnComplete = args => { received.Complete(args); if (Thread.CurrentThread.ManagedThreadId == testThread) throw new InvalidOperationException("caller"); }
+            };
+            Assert.Throws<InvalidOperationException>(() => receiver.ReceiveAsync(receiveArgs));
+            Assert.Equal(2, received.Calls.Count);
+            Assert.IsType<UdpReceiveCompleteArgs>(received.Calls[1]);
 
             sender.Close();
             receiver.Close();
