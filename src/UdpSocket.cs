@@ -152,7 +152,7 @@ namespace VALMEBEX
         {
             // BeginReceiveFrom needs an end point of the socket's own address family. It serves
             // only as a placeholder for the sender's address.
-            EndPoint endPoint = Socket.AddressFamily == AddressFamily.InterNetwork ? (EndPoint)new IPEndPoint(IPAddress.Any, 0) : new IPEndPoint(IPAddress.IPv6Any, 0);
+            EndPoint endPoint = Socket.AddressFamily == AddressFamily.InterNetwork ? new IPEndPoint(IPAddress.Any, 0) : new IPEndPoint(IPAddress.IPv6Any, 0);
             // Receives one datagram. Call again to receive the next one.
             Socket.BeginReceiveFrom(ReceiveBuffer, 0, ReceiveBuffer.Length, SocketFlags.None, ref endPoint, new AsyncCallback(ReceiveAsyncCallback), receiveArgs);
         }
@@ -166,7 +166,7 @@ namespace VALMEBEX
             try
             {
                 // EndReceiveFrom replaces this placeholder with the sender's end point.
-                EndPoint endPoint = Socket.AddressFamily == AddressFamily.InterNetwork ? (EndPoint)new IPEndPoint(IPAddress.Any, 0) : new IPEndPoint(IPAddress.IPv6Any, 0);
+                EndPoint endPoint = Socket.AddressFamily == AddressFamily.InterNetwork ? new IPEndPoint(IPAddress.Any, 0) : new IPEndPoint(IPAddress.IPv6Any, 0);
                 int bufferSize = this.Socket.EndReceiveFrom(result, ref endPoint);
                 buffer = new byte[bufferSize];
                 // Copies only the received bytes, so the next receive into ReceiveBuffer cannot
